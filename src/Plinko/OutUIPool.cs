@@ -1,0 +1,3 @@
+namespace SolreTec.Plinko {
+    public class OutUIPool : ObjectPool<OutUIHint> { }
+}
