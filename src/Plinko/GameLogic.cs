@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using org.ElvoMex.Core;
-using SolreTec.EventManager;
 using UnityEngine;
 
 namespace SolreTec.Plinko {
@@ -22,6 +21,7 @@ namespace SolreTec.Plinko {
         private List<int> lastKfs;
 
         protected override void BindOnStart() {
+            Model.Set("GameLogicInstance", this);
             AutoBind("BetWin", NewWin);
             AutoBind("BetLose", NewLose);
             AutoBind<List<PlinkoBall>>("OnDroppedBallsListChanged", BallListChanged);

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using org.RvnTools.Core;
-using org.RvnTools.Core.Path;
+using org.ElvoMex.Core;
+using org.ElvoMex.Core.Path;
 
 namespace SolreTec.Plinko
 {

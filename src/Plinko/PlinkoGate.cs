@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using org.RvnTools.Core;
-using org.RvnTools.Core.Path;
+using org.ElvoMex.Core;
+using org.ElvoMex.Core.Path;
 
 namespace SolreTec.Plinko
 {

@@ -1,5 +1,5 @@
-using org.RvnTools.Core;
-using org.RvnTools.Core.Path;
+using org.ElvoMex.Core;
+using org.ElvoMex.Core.Path;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace SolreTec.Plinko {
+    public class WheelSector : MonoBehaviour {
+        public float Angle;
+    }
+}
