@@ -75,6 +75,8 @@ namespace Example {
             Console.WriteLine($"free games: {model.GetInt("FreeGamesDisplay")} to drop; gates: {scene.GateTexts(scene.Logic.Gates)}");
             scene.RunUntil(() => scene.Events.Contains("FSMStopFreeGames"));
             Console.WriteLine($"the normal ball stood still while free balls fell: {frozen.transform.position.ToString() == frozenAt.ToString()}; free games left: {model.GetInt("FreeGamesDisplay")}");
+            var freeBalls = Enumerable.Range(0, scene.Balls.transform.childCount).Select(i => scene.Balls.transform.GetChild(i).GetComponent<PlinkoBall>()).Where(b => b.DropData.FreeBall);
+            Console.WriteLine("free balls landed in gates " + string.Join(", ", freeBalls.Select(b => b.path[^1].Gate).Select(g => $"{Array.IndexOf(scene.Logic.Gates, g)} ({g.WinText.text})")));
             scene.RunUntil(() => scene.Dropped.Count == 0);
             Console.WriteLine($"IsFreeGameMode: {model.GetBool("IsFreeGameMode")}; gates restored: {scene.GateTexts(scene.Logic.Gates)}");
             PrintEvents(scene);

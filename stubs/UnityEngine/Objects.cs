@@ -70,7 +70,7 @@ namespace UnityEngine {
         }
 
         // Calls the method on every behaviour of this object, as Unity's SendMessage does.
-        public void SendMessage(string methodName) {
+        internal void SendMessage(string methodName) {
             foreach (var behaviour in components.OfType<MonoBehaviour>().ToArray()) {
                 EngineHost.Call(behaviour, methodName);
             }
