@@ -135,7 +135,10 @@ public class PlinkoTests {
         scene.Model.EventManager.Bind<int>("OnFreeGamesDisplayChanged", n => drops.Add(frame));
         scene.Run(0.4f);
         Assert.Equal("20.00x 25.00x 1.50x 8.00x 1.20x 6.00x 15.00x", scene.GateTexts(scene.Logic.Gates));
-        Assert.True(scene.RunUntil(() => ++frame > 0 && scene.Events.Contains("FSMStopFreeGames")));
+        Assert.True(scene.RunUntil(() => {
+            frame++;
+            return scene.Events.Contains("FSMStopFreeGames");
+        }));
         Assert.Equal(waitingAt, waiting.transform.position.ToString());
         Assert.Equal(3, drops.Count);
         Assert.All(drops.Zip(drops.Skip(1), (a, b) => b - a), gap => Assert.InRange(gap, 35, 37));
