@@ -40,6 +40,13 @@ public class PlinkoTests {
     public void GatesShowReceivedMultipliers() {
         var scene = Board();
         Assert.Equal(Texts, scene.GateTexts(scene.Logic.Gates));
+
+        // A symmetric board holds a multiplier in two gates.
+        scene.Logic.ReceiveNewKFs(new List<int> { 0, 2000, 500, 150, 30, 150, 500, 2000 });
+        scene.Model.EventManager.Invoke("RedrawGates");
+        scene.Run(0.5f);
+        Assert.Equal("20.00x 5.00x 1.50x 0.30x 1.50x 5.00x 20.00x", scene.GateTexts(scene.Logic.Gates));
+        Assert.Equal(500ul, scene.Drop(Win(500), "BetWin").path[^1].Gate.TrueKF);
     }
 
     [Fact]

@@ -71,7 +71,7 @@ namespace SolreTec.Plinko {
             KfToGate.Clear();
             for (int i = 0; i < kfs.Length; i++) {
                 Gates[i].TrueKF = (ulong)kfs[i];
-                KfToGate.Add((ulong)kfs[i], Gates[i]);
+                KfToGate[(ulong)kfs[i]] = Gates[i];
             }
         }
 
