@@ -37,8 +37,7 @@ namespace SolreTec.Plinko {
 
         public Vector3 GetHitPos(float angle) {
             var pos = new Vector3(0, BallHitDistance, 0);
-            var res = HitImage.transform.TransformPoint((Quaternion.AngleAxis(angle, Vector3.forward) * pos));
-            return res;
+            return HitImage.transform.TransformPoint(Quaternion.AngleAxis(angle, Vector3.forward) * pos);
         }
 
         public Vector3 GetTopHitPos() {
