@@ -25,19 +25,19 @@ namespace Example {
             var scene = new PlinkoScene();
             var model = scene.Model;
 
-            Console.WriteLine("== 1. Gates show received multipliers");
+            Console.WriteLine("== Gates show received multipliers");
             scene.Logic.ReceiveNewKFs(new List<int> { 0, 300, 120 });
             scene.Logic.ReceiveNewKFs(new List<int> { 0, 2000, 500, 150, 30, 120, 400, 1500 });
             model.EventManager.Invoke("RedrawGates");
             scene.Run(0.5f);
             Console.WriteLine($"gates: {scene.GateTexts(scene.Logic.Gates)}; bonus gates: {scene.GateTexts(scene.Logic.BonusGates)}");
 
-            Console.WriteLine("== 2. Win balls");
+            Console.WriteLine("== Win balls");
             Win(scene, "by KF 5.00x", new DropData { State = DropData.BallTypes.Win, TargetKF = 500, WinAmount = 500 });
             Win(scene, "by gate 6 (15.00x)", new DropData { State = DropData.BallTypes.Win, TargetGateID = 6, TargetKF = 1500, WinAmount = 1500 });
             Win(scene, "by KF 7.77x, which no gate holds", new DropData { State = DropData.BallTypes.Win, TargetKF = 777, WinAmount = 777 });
 
-            Console.WriteLine("== 3. Lose ball");
+            Console.WriteLine("== Lose ball");
             var lost = scene.Drop(new DropData { State = DropData.BallTypes.Lose }, "BetLose");
             Console.WriteLine($"path: {PathText(lost)}");
             scene.RunUntil(() => !lost.gameObject.activeSelf);
@@ -49,7 +49,7 @@ namespace Example {
             }
             PrintEvents(scene);
 
-            Console.WriteLine("== 4. Bonus ball, 5. the wheel");
+            Console.WriteLine("== Bonus ball and the wheel");
             var bonus = scene.Drop(new DropData { State = DropData.BallTypes.Bonus, BonusInfo = new BonusData { EventName = "f10", FreeDrops = 10 } }, "BetWin");
             var bonusGate = bonus.path[^1].Gate;
             scene.RunUntil(() => scene.Model.GetBool("IsGamePaused"));
@@ -61,7 +61,7 @@ namespace Example {
             Console.WriteLine($"wheel shown: {scene.Wheel.Wheel.activeSelf}, game paused: {model.GetBool("IsGamePaused")}");
             PrintEvents(scene);
 
-            Console.WriteLine("== 6. Free games");
+            Console.WriteLine("== Free games");
             var frozen = scene.Drop(new DropData { State = DropData.BallTypes.Win, TargetKF = 30, WinAmount = 30 }, "BetWin");
             scene.Run(0.5f);
             var queue = new Queue<DropData>(new[] { (1, 2500ul), (3, 800ul), (5, 600ul) }.Select(g => new DropData {
@@ -81,7 +81,7 @@ namespace Example {
             Console.WriteLine($"IsFreeGameMode: {model.GetBool("IsFreeGameMode")}; gates restored: {scene.GateTexts(scene.Logic.Gates)}");
             PrintEvents(scene);
 
-            Console.WriteLine("== 7. Leaving to the lobby, pause");
+            Console.WriteLine("== Leaving to the lobby, pause");
             var ball = scene.Drop(new DropData { State = DropData.BallTypes.Win, TargetKF = 120, WinAmount = 120 }, "BetWin");
             scene.Run(0.5f);
             model.Set("IsGamePaused", true);
@@ -114,13 +114,13 @@ namespace Example {
 
         static void Tower() {
             var scene = new TowerScene(balance: 1000, stateId: 3, betId: 42, win: 250);
-            Console.WriteLine("== 8. Take, 9. the Take state");
+            Console.WriteLine("== Take and the Take state");
             Console.WriteLine($"P1Balance before: {Settings.Model.Get<ulong>("P1Balance")}");
             scene.Fsm.Change("TakeAwait");
             scene.Run(4);
             Console.WriteLine($"P1Balance after: {Settings.Model.Get<ulong>("P1Balance")}; WinAmount: {scene.Scope.Model.Get<ulong>("WinAmount")}; CurrentFloor: {scene.Scope.Model.GetInt("CurrentFloor")}");
             Console.WriteLine("events: " + string.Join(", ", scene.Events));
-            Console.WriteLine("== 10. A Take of a bet that the server no longer holds");
+            Console.WriteLine("== A Take of a bet that the server no longer holds");
             scene.Fsm.Change("TakeAwait");
             scene.Run(1);
             Console.WriteLine($"state: {scene.Fsm.Current.StateName}; P1Balance: {Settings.Model.Get<ulong>("P1Balance")}");
